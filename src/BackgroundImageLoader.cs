@@ -53,6 +53,7 @@ public class BackgroundImageLoader : MonoBehaviour
     {
         if (File.Exists(filePath))
         {
+            currentImageFile = filePath;
             var fileData = File.ReadAllBytes(filePath);
 
             Texture2D tex = new Texture2D(1, 1);

@@ -254,6 +254,7 @@ public class AvatarManager : MonoBehaviour
         if (www.result == UnityWebRequest.Result.ConnectionError || www.result == UnityWebRequest.Result.ProtocolError)
         {
             Debug.Log(www.error + " " + uri);
+            isLoading = false;
         }
         else
         {
