@@ -11,13 +11,11 @@ namespace ReadyPlayerMe.Core
 {
     public enum BodyType
     {
-        FullBody,
-        HalfBody
+        FullBody
     }
 
     public enum OutfitGender
     {
-        None,
         Masculine,
         Feminine
     }

@@ -146,7 +146,6 @@ namespace UnityEngine
         public void StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(routine);
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute
     {
     }
