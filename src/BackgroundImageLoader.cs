@@ -62,6 +62,7 @@ public class BackgroundImageLoader : MonoBehaviour
 
             // backgroundPlane is looked up once in Start, so the plane named
             // "BackgroundImagePlane" must exist when the scene starts.
+            Destroy(backgroundPlane.GetComponent<Renderer>().material.mainTexture);
             backgroundPlane.GetComponent<Renderer>().material.mainTexture = tex;
             backgroundPlane.GetComponent<Renderer>().enabled = true;
         }

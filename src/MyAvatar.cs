@@ -229,6 +229,11 @@ public class AvatarManager : MonoBehaviour
 
         isLoading = true;
         currentAudioFile = filename;
+        // Until the new clip arrives, ManageSpeech must not find the previous one and play it.
+        if (source != null)
+        {
+            source.clip = null;
+        }
 
         string completePath = string.Format("file://{0}", currentAudioFile);
 
@@ -277,6 +282,7 @@ public class AvatarManager : MonoBehaviour
 
         }
 
+        www.Dispose();
 
 
     }
@@ -309,7 +315,8 @@ public class AvatarManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs once a second. While loading, it waits until the clip is Loaded before playing; while
+    /// Runs once a second. While loading, it waits until the clip is Loaded before playing, or stops
+    /// waiting when the clip Failed to load; while
     /// playing, deleting the speech file stops playback early.
     /// </summary>
     void ManageSpeech()
@@ -363,6 +370,10 @@ public class AvatarManager : MonoBehaviour
                             source.Play();
                         }
 
+                    }
+                    else if (source.clip.loadState == AudioDataLoadState.Failed)
+                    {
+                        isLoading = false;
                     }
 
                 }
@@ -546,6 +557,7 @@ public class AvatarManager : MonoBehaviour
             GameObject plane = GameObject.Find("BackgroundImagePlane");
             if (plane != null)
             {
+                Destroy(plane.GetComponent<Renderer>().material.mainTexture);
                 plane.GetComponent<Renderer>().material.mainTexture = tex;
                 plane.GetComponent<Renderer>().enabled = true;
             }

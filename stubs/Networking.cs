@@ -8,7 +8,7 @@ using NLayer;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result
         {
@@ -38,6 +38,8 @@ namespace UnityEngine.Networking
             }
             return new AsyncOperation();
         }
+
+        public void Dispose() => data = null;
     }
 
     public static class UnityWebRequestMultimedia

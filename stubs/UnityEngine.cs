@@ -90,15 +90,30 @@ namespace UnityEngine
 
     public class Object
     {
+        bool destroyed;
+
         public string name { get; set; }
 
+        /// <summary>A destroyed object equals null, as in the engine.</summary>
         public static void Destroy(Object obj)
         {
+            if (obj is Object)
+            {
+                obj.destroyed = true;
+            }
             if (obj is GameObject gameObject)
             {
                 Engine.scene.Remove(gameObject);
             }
         }
+
+        public static bool operator ==(Object a, Object b) => ReferenceEquals(a?.destroyed == true ? null : a, b?.destroyed == true ? null : b);
+
+        public static bool operator !=(Object a, Object b) => !(a == b);
+
+        public override bool Equals(object other) => ReferenceEquals(this, other);
+
+        public override int GetHashCode() => base.GetHashCode();
     }
 
     public class GameObject : Object

@@ -17,7 +17,7 @@ public class SizeAndBackgroundTests : SceneTest
     }
 
     [Fact]
-    public void BackgroundFileShowsTheImageKeepsItWhileUnchangedAndAnEmptyFileHidesIt()
+    public void BackgroundFileShowsTheImageKeepsItWhileUnchangedReplacesItWhenChangedAndAnEmptyFileHidesIt()
     {
         ExampleScene.Build("BackgroundImageLoader");
         File.WriteAllText(AppFile("avatarbackground.txt"), Png("room.png"));
@@ -30,8 +30,13 @@ public class SizeAndBackgroundTests : SceneTest
         Engine.Step(2);
         Assert.Same(image, Plane("BackgroundImagePlane").material.mainTexture);
 
-        File.WriteAllText(AppFile("avatarbackground.txt"), "");
+        File.WriteAllText(AppFile("avatarbackground.txt"), Png("hall.png"));
         Engine.Step(3);
+        Assert.NotSame(image, Plane("BackgroundImagePlane").material.mainTexture);
+        Assert.True(image == null, "the replaced image is destroyed");
+
+        File.WriteAllText(AppFile("avatarbackground.txt"), "");
+        Engine.Step(4);
         Assert.False(Plane("BackgroundImagePlane").enabled);
     }
 }

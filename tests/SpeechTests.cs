@@ -35,11 +35,13 @@ public class SpeechTests : SceneTest
         Assert.Equal("F_Standing_Idle_001", Avatar.GetComponent<Animator>().state);
     }
 
-    [Fact]
-    public void AfterAnAudioFileThatIsMissingTheNextGoodFilePlays()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AfterAnAudioFileThatIsMissingOrDoesNotDecodeTheNextGoodFilePlays(bool written)
     {
         AvatarReady();
-        Speak(Path.Combine(Path.GetTempPath(), "missing.wav"), 1);
+        Speak(written ? TempFile("noise.wav", "not audio") : Path.Combine(Path.GetTempPath(), "missing.wav"), 1);
 
         Speak(Wav("hello.wav"), 3);
 
