@@ -34,10 +34,10 @@ public class AvatarSizeAndPos : MonoBehaviour
             {
                 AvatarSizeAndPosition avatarSizeAndPosition = (AvatarSizeAndPosition)serializer.Deserialize(stream);
                 stream.Close();
-                float posX = (float)(-avatarSizeAndPosition.X) / 1000f;
-                float posY = (float)(-avatarSizeAndPosition.Y) / 1000f;
+                float posX = -avatarSizeAndPosition.X / 1000f;
+                float posY = -avatarSizeAndPosition.Y / 1000f;
                 // Size 100 gives z (100 - 50) / 10 = 5; X 200 gives x -0.2.
-                float posZ = (float)(avatarSizeAndPosition.Size - 50) / 10f;
+                float posZ = (avatarSizeAndPosition.Size - 50) / 10f;
                 Debug.Log("avatar transform " + posX + " " + posY + " " + posZ);
 
                 if (avatarSizeAndPosition != null)
