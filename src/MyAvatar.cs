@@ -120,7 +120,7 @@ public class AvatarManager : MonoBehaviour
             avatarUrl = avatarLink;
             // Found by the name set in the load callback, so the avatar shown before is destroyed
             // before its replacement arrives.
-            oldAvatar = GameObject.Find("VelmevexAvatar");
+            oldAvatar = GameObject.Find(avatarName);
             Destroy(oldAvatar);
 
             Debug.Log("loading avatar:" + avatarLink);
@@ -133,7 +133,7 @@ public class AvatarManager : MonoBehaviour
                 Debug.Log("Avatar loaded");
                 avatar = args.Avatar;
                 AvatarAnimatorHelper.SetupAnimator(args.Metadata.BodyType, avatar);
-                avatar.name = "VelmevexAvatar";
+                avatar.name = avatarName;
                 // Must come after SetupAnimator and the rename, because SetAnimatorController
                 // reads the Animator from the avatar field and the later lookups search by name.
                 SetAnimatorController(args.Metadata.OutfitGender);
@@ -185,7 +185,7 @@ public class AvatarManager : MonoBehaviour
 
     void InitSpeech()
     {
-        avatar = GameObject.Find("VelmevexAvatar");
+        avatar = GameObject.Find(avatarName);
 
         if (avatar != null)
         {
@@ -196,7 +196,7 @@ public class AvatarManager : MonoBehaviour
 
     void StartSpeakingAnimation()
     {
-        avatar = GameObject.Find("VelmevexAvatar");
+        avatar = GameObject.Find(avatarName);
         avatarAnimator = avatar.GetComponent<Animator>();
         if (isFeminineAvatar)
         {
@@ -211,7 +211,7 @@ public class AvatarManager : MonoBehaviour
 
     void StartIdlingAnimation()
     {
-        avatar = GameObject.Find("VelmevexAvatar");
+        avatar = GameObject.Find(avatarName);
         avatarAnimator = avatar.GetComponent<Animator>();
         if (isFeminineAvatar)
         {
@@ -263,7 +263,7 @@ public class AvatarManager : MonoBehaviour
         }
         else
         {
-            avatar = GameObject.Find("VelmevexAvatar");
+            avatar = GameObject.Find(avatarName);
             source = avatar.GetComponent<AudioSource>();
             voiceHandler = avatar.GetComponent<VoiceHandler>();
             Debug.Log("File loaded" + uri);
@@ -496,7 +496,7 @@ public class AvatarManager : MonoBehaviour
         // Width is a double here, so Width 1920 gives (100 - 50) / 10 = 5 for z.
         float posZ = (float)((sceneItem.Width / 1920 * 100) - 50) / 10f;
         Debug.Log("avatar transform " + posX + " " + posY + " " + posZ);
-        avatar = GameObject.Find("VelmevexAvatar");
+        avatar = GameObject.Find(avatarName);
         if (avatar != null)
         {
             avatar.transform.position = new Vector3(posX, posY, posZ);
