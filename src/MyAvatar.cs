@@ -316,8 +316,8 @@ public class AvatarManager : MonoBehaviour
 
     /// <summary>
     /// Runs once a second. While loading, it waits until the clip is Loaded before playing, or stops
-    /// waiting when the clip Failed to load; while
-    /// playing, deleting the speech file stops playback early.
+    /// waiting when the clip Failed to load; while playing, deleting the speech file stops playback
+    /// early.
     /// </summary>
     void ManageSpeech()
     {

@@ -97,7 +97,7 @@ namespace UnityEngine
         /// <summary>A destroyed object equals null, as in the engine.</summary>
         public static void Destroy(Object obj)
         {
-            if (obj is Object)
+            if (obj is not null)
             {
                 obj.destroyed = true;
             }
